@@ -51,7 +51,8 @@ namespace ProgramServer
             return array == null ? Convert.ToString(value) : "[" + string.Join(",", array.Select(Text)) + "]";
         }
 
-        void Log(string operation, params object[] arguments)
+        /// <summary>Writes the call's log line, then refuses it when the session has not logged in.</summary>
+        void Received(string operation, params object[] arguments)
         {
             Console.WriteLine(operation + "(" + string.Join(", ", arguments.Select(Text)) + ")");
             if (!loggedIn && operation != "ProgramLogin") throw new FaultException("login required");
@@ -68,7 +69,7 @@ namespace ProgramServer
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            Log("AS_ApplyUpdates", ProviderName, Delta, MaxErrors);
+            Received("AS_ApplyUpdates", ProviderName, Delta, MaxErrors);
             Find(ProviderName).Data = Delta;
             ErrorCount = 0;
             return null;
@@ -76,7 +77,7 @@ namespace ProgramServer
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
-            Log("AS_GetRecords", ProviderName, Count, Options, CommandText, Params);
+            Received("AS_GetRecords", ProviderName, Count, Options, CommandText, Params);
             var provider = Find(ProviderName);
             provider.Command = CommandText;
             RecsOut = provider.Data == null ? 0 : 1;
@@ -86,39 +87,39 @@ namespace ProgramServer
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
-            Log("AS_DataRequest", ProviderName, Data);
+            Received("AS_DataRequest", ProviderName, Data);
             Find(ProviderName);
             return string.Join(",", Data);
         }
 
         public object AS_GetProviderNames()
         {
-            Log("AS_GetProviderNames");
+            Received("AS_GetProviderNames");
             return string.Join(",", names);
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
-            Log("AS_GetParams", ProviderName);
+            Received("AS_GetParams", ProviderName);
             return Find(ProviderName).Command;
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            Log("AS_RowRequest", ProviderName, Row, RequestType);
+            Received("AS_RowRequest", ProviderName, Row, RequestType);
             Find(ProviderName);
             return Row;
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
-            Log("AS_Execute", ProviderName, CommandText, Params);
+            Received("AS_Execute", ProviderName, CommandText, Params);
             Find(ProviderName).Command = CommandText;
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Log("ProgramLogin", (object)pDataIN);
+            Received("ProgramLogin", (object)pDataIN);
             var user = pDataIN == null || pDataIN.Length == 0 ? null : Convert.ToString(pDataIN[0]);
             if (string.IsNullOrEmpty(user))
             {
@@ -134,42 +135,42 @@ namespace ProgramServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Log("Generic", (object)pDataIN);
+            Received("Generic", (object)pDataIN);
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
 
         public DateTime BuscarFechaServidor()
         {
-            Log("BuscarFechaServidor");
+            Received("BuscarFechaServidor");
             return DateTime.Now;
         }
 
         public void ActualizarSalidas(string pStCodProg)
         {
-            Log("ActualizarSalidas", pStCodProg);
+            Received("ActualizarSalidas", pStCodProg);
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
-            Log("BuscarPathProgramaArreglo", pArrPrograma, pStParams, pStTipUsua, pStCodUsua);
+            Received("BuscarPathProgramaArreglo", pArrPrograma, pStParams, pStTipUsua, pStCodUsua);
             pDataOUT = pArrPrograma.Concat(new object[] { pStParams, pStTipUsua, pStCodUsua }).ToArray();
         }
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Log("GenerarRMT", (object)pDataIN);
+            Received("GenerarRMT", (object)pDataIN);
             return pDataIN.Length;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Log("AsignaEmpresa", (object)pDataIN);
+            Received("AsignaEmpresa", (object)pDataIN);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Log("EjecutarSQL", (object)pDataIN);
+            Received("EjecutarSQL", (object)pDataIN);
             pDataOUT = pDataIN;
             if (string.IsNullOrEmpty(Convert.ToString(pDataIN[0])))
             {
