@@ -46,9 +46,10 @@ namespace ProgramAccess
         #region IAppServer Members
         /// <summary>
         /// A null service result goes back as DBNull, so the COM caller receives a variant it can
-        /// test instead of an empty reference. Communication and timeout failures get exactly one
-        /// retry after reconnecting; if the retry fails as well, that exception is not wrapped in a
-        /// COMException.
+        /// test instead of an empty reference. Communication failures get exactly one retry after
+        /// reconnecting; if the retry fails as well, that exception is not wrapped in a
+        /// COMException. A timeout is not retried, since the server may already have applied the
+        /// delta; it is reported as an expired session.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -67,11 +68,9 @@ namespace ProgramAccess
                 var resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return resultado == null ? DBNull.Value : resultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exc)
             {
-                InicializaServer();
-                var resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return resultado == null ? DBNull.Value : resultado;
+                throw new COMException(exc.GetType().FullName + Message);
             }
             catch (Exception exc)
             {
@@ -286,13 +285,13 @@ namespace ProgramAccess
         #region IProgramClient Members
         /// <summary>
         /// The two values are kept so that InicializaServer can rebuild the channel later. The
-        /// previous channel is replaced without being closed, so only the latest one is closed by
-        /// Dispose.
+        /// previous channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) { ((IClientChannel)com).Abort(); }
             var oconfig = new ServiceWrapper<ProgramAccess.ServiceReference.IProgramService>(valueA,valueB);
             com = oconfig.Channel;
         }
@@ -540,8 +539,9 @@ namespace ProgramAccess
         }
 
         /// <summary>
-        /// Communication and timeout failures trigger one reconnect and a replay of the SQL call.
-        /// If the first attempt reached the server before failing, the statement may run twice.
+        /// Communication failures trigger one reconnect and a replay of the SQL call. A timeout is
+        /// not replayed, since the statement may already have run; it is reported as an expired
+        /// session.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -567,14 +567,9 @@ namespace ProgramAccess
                 pDataOUT = (object)array_1;
                 return result_1;
             }
-            catch (TimeoutException)
+            catch (TimeoutException err)
             {
-                InicializaServer();
-                object[] arrDataIN = (object[])pDataIN;
-                object[] array_1;
-                int result_1 = com.EjecutarSQL(arrDataIN, out array_1, out pStError);
-                pDataOUT = (object)array_1;
-                return result_1;
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (Exception err)
             {

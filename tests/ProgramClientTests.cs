@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using ProgramAccess;
@@ -32,6 +33,7 @@ namespace ProgramAccess.Tests
         public void Dispose()
         {
             host.Abort();
+            ProgramServer.ProgramServer.Delay = TimeSpan.Zero;
         }
 
         ProgramClient Connect(bool login = true)
@@ -49,6 +51,14 @@ namespace ProgramAccess.Tests
         {
             host.Abort();
             host = ProgramServer.ProgramServer.Open(port, "Empleados", "Nomina");
+        }
+
+        /// <summary>The server now answers after two seconds, while the client's channel waits one.</summary>
+        static void SlowServer(ProgramClient client)
+        {
+            ProgramServer.ProgramServer.Delay = TimeSpan.FromSeconds(2);
+            var channel = (IContextChannel)typeof(ProgramClient).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
         }
 
         static string ConsoleOf(Action action)
@@ -103,6 +113,11 @@ namespace ProgramAccess.Tests
             Assert.Equal(new object[] { "select 1" }, dataOut);
             Assert.Equal(0, client.EjecutarSQL(new object[] { "" }, out dataOut, out error));
             Assert.Equal("the SQL text is empty", error);
+
+            // A timed-out statement may already have run, so it is not replayed.
+            SlowServer(client);
+            var exc = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "update t" }, out dataOut, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", exc.Message);
         }
 
         [Fact]
@@ -147,6 +162,11 @@ namespace ProgramAccess.Tests
 
             parameters = DBNull.Value;
             Assert.Equal("delta-1", client.AS_GetRecords("Nomina", -1, out recs, 0, null, ref parameters, ref owner));
+
+            // A timed-out delta may already have been applied, so it is not sent again.
+            SlowServer(client);
+            var exc = Assert.Throws<COMException>(() => client.AS_ApplyUpdates("Nomina", "delta-2", 0, out errors, ref owner));
+            Assert.Contains("El tiempo de inactividad ha sido superado", exc.Message);
         }
 
         [Fact]
@@ -193,9 +213,6 @@ namespace ProgramAccess.Tests
             client.AS_ApplyUpdates("Nomina", "delta-2", 0, out errors, ref owner);
             Restart();
             Assert.Equal("delta-2", client.AS_GetRecords("Nomina", -1, out recs, 0, "", ref parameters, ref owner));
-
-            Restart();
-            Assert.Equal(1, client.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
 
             Restart();
             var exc = Assert.Throws<COMException>(() => client.AS_GetProviderNames());

@@ -23,6 +23,9 @@ namespace ProgramServer
         static readonly Dictionary<string, Provider> providers = new Dictionary<string, Provider>();
         bool loggedIn;
 
+        /// <summary>How long each call waits before it is served; a test sets it to make the client time out.</summary>
+        public static TimeSpan Delay = TimeSpan.Zero;
+
         /// <summary>Opens the service on net.tcp://localhost:{port}/ with the given provider names.</summary>
         public static ServiceHost Open(int port, params string[] providerNames)
         {
@@ -51,11 +54,12 @@ namespace ProgramServer
             return array == null ? Convert.ToString(value) : "[" + string.Join(",", array.Select(Text)) + "]";
         }
 
-        /// <summary>Writes the call's log line, then refuses it when the session has not logged in.</summary>
+        /// <summary>Writes the call's log line, refuses it when the session has not logged in, then waits Delay.</summary>
         void Received(string operation, params object[] arguments)
         {
             Console.WriteLine(operation + "(" + string.Join(", ", arguments.Select(Text)) + ")");
             if (!loggedIn && operation != "ProgramLogin") throw new FaultException("login required");
+            Thread.Sleep(Delay);
         }
 
         static Provider Find(string providerName)
