@@ -29,12 +29,12 @@ namespace ProgramAccess
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_host = null;
+        private string g_port = null;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA,g_valueB);
+            Set_Appserver(g_host,g_port);
             // ProgramLogin reports communication and timeout failures as 0 with the message in
             // g_Txterror, so only a result of 1 stops the retry here. A login that failed for
             // connection reasons therefore falls through and the retried call runs on the new
@@ -284,13 +284,13 @@ namespace ProgramAccess
 
         #region IProgramClient Members
         /// <summary>
-        /// The two values are kept so that InicializaServer can rebuild the channel later. The
-        /// previous channel is aborted before it is replaced.
+        /// The host (valueA) and port (valueB) are kept so that InicializaServer can rebuild the
+        /// channel later. The previous channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null) { ((IClientChannel)com).Abort(); }
             var oconfig = new ServiceWrapper<ProgramAccess.ServiceReference.IProgramService>(valueA,valueB);
             com = oconfig.Channel;
