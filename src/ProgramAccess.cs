@@ -21,7 +21,7 @@ namespace ProgramAccess
         /// Shown to the user when the session has expired; it replaces the service's own text for
         /// communication and timeout failures wherever a method does not retry.
         /// </summary>
-        static String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        static String SessionExpiredMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public ProgramClient()
         { }
       
@@ -70,7 +70,7 @@ namespace ProgramAccess
             }
             catch (TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception exc)
             {
@@ -163,7 +163,7 @@ namespace ProgramAccess
             }
             catch (TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception exc)
             {
@@ -192,7 +192,7 @@ namespace ProgramAccess
             }
             catch (TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception exc)
             {
@@ -217,7 +217,7 @@ namespace ProgramAccess
             }
             catch (TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception exc)
             {
@@ -242,7 +242,7 @@ namespace ProgramAccess
             }
             catch (TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception exc)
             {
@@ -271,7 +271,7 @@ namespace ProgramAccess
             }
             catch (TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception exc)
             {
@@ -371,11 +371,11 @@ namespace ProgramAccess
             }
             catch (CommunicationException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + SessionExpiredMessage);
             }
             catch (TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception err)
             {
@@ -402,12 +402,12 @@ namespace ProgramAccess
             catch (CommunicationException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (TimeoutException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception err)
             {
@@ -431,12 +431,12 @@ namespace ProgramAccess
             catch (CommunicationException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (TimeoutException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception err)
             {
@@ -464,12 +464,12 @@ namespace ProgramAccess
             catch (CommunicationException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " +  Message);
+                throw new COMException(err.GetType().FullName + "  " +  SessionExpiredMessage);
             }
             catch (TimeoutException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception err)
             {
@@ -494,12 +494,12 @@ namespace ProgramAccess
             catch (CommunicationException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " +  Message);
+                throw new COMException(err.GetType().FullName + "  " +  SessionExpiredMessage);
             }
             catch (TimeoutException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " +  Message);
+                throw new COMException(err.GetType().FullName + "  " +  SessionExpiredMessage);
             }
             catch (Exception err)
             {
@@ -524,12 +524,12 @@ namespace ProgramAccess
             catch (CommunicationException err)
             {
                 
-                throw new COMException(err.GetType().FullName + "  " +  Message);
+                throw new COMException(err.GetType().FullName + "  " +  SessionExpiredMessage);
             }
             catch (TimeoutException err)
             {
 
-                throw new COMException(err.GetType().FullName + "  " +  Message);
+                throw new COMException(err.GetType().FullName + "  " +  SessionExpiredMessage);
             }
             catch (Exception err)
             {
@@ -569,7 +569,7 @@ namespace ProgramAccess
             }
             catch (TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception err)
             {
