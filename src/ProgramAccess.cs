@@ -7,7 +7,7 @@ namespace ProgramAccess
 {
     /// <summary>
     /// COM entry point for the desktop application. Each call forwards to the service channel in
-    /// com, which stays null until Set_Appserver runs, so Set_Appserver must come first. The
+    /// the field channel, which stays null until Set_Appserver runs, so Set_Appserver must come first. The
     /// contract requires a session, so a reconnect means a new channel plus a new login, not just a
     /// resend.
     /// </summary>
@@ -25,7 +25,7 @@ namespace ProgramAccess
         public ProgramClient()
         { }
       
-        ProgramAccess.ServiceReference.IProgramService com= null;
+        ProgramAccess.ServiceReference.IProgramService channel= null;
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
@@ -55,7 +55,7 @@ namespace ProgramAccess
         {
             try
             {
-                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object resultado = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return resultado == null ? DBNull.Value : resultado;
             }
             catch (FaultException exc)
@@ -65,7 +65,7 @@ namespace ProgramAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                var resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                var resultado = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return resultado == null ? DBNull.Value : resultado;
             }
             catch (TimeoutException exc)
@@ -102,7 +102,7 @@ namespace ProgramAccess
             
             try
             {
-                var resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
+                var resultado = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return resultado;
             }
@@ -113,14 +113,14 @@ namespace ProgramAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                var resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
+                var resultado = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return resultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
+                var resultado = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return resultado;
             }
@@ -150,7 +150,7 @@ namespace ProgramAccess
             
             try
             {
-                return com.AS_DataRequest(ProviderName, arrData);
+                return channel.AS_DataRequest(ProviderName, arrData);
             }
             catch (FaultException exc)
             {
@@ -159,7 +159,7 @@ namespace ProgramAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, arrData);
+                return channel.AS_DataRequest(ProviderName, arrData);
             }
             catch (TimeoutException exc)
             {
@@ -179,7 +179,7 @@ namespace ProgramAccess
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (FaultException exc)
             {
@@ -188,7 +188,7 @@ namespace ProgramAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (TimeoutException exc)
             {
@@ -204,7 +204,7 @@ namespace ProgramAccess
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException exc)
             {
@@ -213,7 +213,7 @@ namespace ProgramAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException exc)
             {
@@ -229,7 +229,7 @@ namespace ProgramAccess
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException exc)
             {
@@ -238,7 +238,7 @@ namespace ProgramAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException exc)
             {
@@ -259,7 +259,7 @@ namespace ProgramAccess
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException exc)
             {
@@ -291,9 +291,9 @@ namespace ProgramAccess
         {
             g_host = valueA;
             g_port = valueB;
-            if (com != null) { ((IClientChannel)com).Abort(); }
+            if (channel != null) { ((IClientChannel)channel).Abort(); }
             var oconfig = new ServiceWrapper<ProgramAccess.ServiceReference.IProgramService>(valueA,valueB);
-            com = oconfig.Channel;
+            channel = oconfig.Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -313,7 +313,7 @@ namespace ProgramAccess
                 g_data_in = p_data_in;
                 object[] arrColVal = (object[])p_data_in;
                 object[] array_1;
-                int result_1 = com.ProgramLogin(arrColVal, out array_1, out p_txtError);
+                int result_1 = channel.ProgramLogin(arrColVal, out array_1, out p_txtError);
                 p_data_out = (object)array_1;
                 return result_1;
             }
@@ -361,7 +361,7 @@ namespace ProgramAccess
             try
             {
                 object[] array_1;
-                int result_1 = com.Generic(arrDataIN, out array_1);
+                int result_1 = channel.Generic(arrDataIN, out array_1);
                 pDataOUT = (object)array_1;
                 return result_1;
             }
@@ -392,7 +392,7 @@ namespace ProgramAccess
             try
             {
 
-                return com.BuscarFechaServidor();
+                return channel.BuscarFechaServidor();
             }
             catch (FaultException err)
             {
@@ -420,7 +420,7 @@ namespace ProgramAccess
         {
             try
             {
-                   com.ActualizarSalidas(pStCodProg);
+                   channel.ActualizarSalidas(pStCodProg);
 
             }
             catch (FaultException err)
@@ -453,7 +453,7 @@ namespace ProgramAccess
                 // COMException whose text starts with InvalidCastException.
                 object[] arrArrPrograma = (object[])pArrPrograma;
                 object[] array_1;
-                com.BuscarPathProgramaArreglo(arrArrPrograma, pStParams, pStTipUsua, pStCodUsua, out array_1);
+                channel.BuscarPathProgramaArreglo(arrArrPrograma, pStParams, pStTipUsua, pStCodUsua, out array_1);
                 pDataOUT = (object)array_1;
             }
             catch (FaultException err)
@@ -483,7 +483,7 @@ namespace ProgramAccess
             try
             {
                 object[] arrDataIN = (object[])pDataIN;
-                int result_1 = com.GenerarRMT(arrDataIN);
+                int result_1 = channel.GenerarRMT(arrDataIN);
                 return result_1;
             }
             catch (FaultException err)
@@ -513,7 +513,7 @@ namespace ProgramAccess
             try
             {
                 object[] arrDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(arrDataIN);
+                channel.AsignaEmpresa(arrDataIN);
                
             }
             catch (FaultException err)
@@ -549,7 +549,7 @@ namespace ProgramAccess
             {
                 object[] arrDataIN = (object[])pDataIN;
                 object[] array_1;
-                int result_1 = com.EjecutarSQL(arrDataIN, out array_1, out pStError);
+                int result_1 = channel.EjecutarSQL(arrDataIN, out array_1, out pStError);
                 pDataOUT = (object)array_1;
                 return result_1;
             }
@@ -563,7 +563,7 @@ namespace ProgramAccess
                 InicializaServer();
                 object[] arrDataIN = (object[])pDataIN;
                 object[] array_1;
-                int result_1 = com.EjecutarSQL(arrDataIN, out array_1, out pStError);
+                int result_1 = channel.EjecutarSQL(arrDataIN, out array_1, out pStError);
                 pDataOUT = (object)array_1;
                 return result_1;
             }
@@ -586,10 +586,10 @@ namespace ProgramAccess
         /// </summary>
         public void Dispose()
         {
-            if (com != null)
+            if (channel != null)
             {
-                if (((IClientChannel)com).State == CommunicationState.Faulted) { ((IClientChannel)com).Abort(); }
-                else { ((IClientChannel)com).Close(); }
+                if (((IClientChannel)channel).State == CommunicationState.Faulted) { ((IClientChannel)channel).Abort(); }
+                else { ((IClientChannel)channel).Close(); }
             }
         }
         #endregion

@@ -57,7 +57,7 @@ namespace ProgramAccess.Tests
         static void SlowServer(ProgramClient client)
         {
             ProgramServer.ProgramServer.Delay = TimeSpan.FromSeconds(2);
-            var channel = (IContextChannel)typeof(ProgramClient).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            var channel = (IContextChannel)typeof(ProgramClient).GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
             channel.OperationTimeout = TimeSpan.FromSeconds(1);
         }
 
