@@ -292,8 +292,7 @@ namespace ProgramAccess
             g_host = valueA;
             g_port = valueB;
             if (channel != null) { ((IClientChannel)channel).Abort(); }
-            var oconfig = new ServiceWrapper<ProgramAccess.ServiceReference.IProgramService>(valueA,valueB);
-            channel = oconfig.Channel;
+            channel = new ServiceWrapper<ProgramAccess.ServiceReference.IProgramService>(valueA,valueB).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -312,10 +311,10 @@ namespace ProgramAccess
             {
                 g_data_in = p_data_in;
                 object[] arrColVal = (object[])p_data_in;
-                object[] array_1;
-                int result_1 = channel.ProgramLogin(arrColVal, out array_1, out p_txtError);
-                p_data_out = (object)array_1;
-                return result_1;
+                object[] arrDataOUT;
+                int resultado = channel.ProgramLogin(arrColVal, out arrDataOUT, out p_txtError);
+                p_data_out = arrDataOUT;
+                return resultado;
             }
             catch (FaultException err)
             {
@@ -360,10 +359,10 @@ namespace ProgramAccess
 
             try
             {
-                object[] array_1;
-                int result_1 = channel.Generic(arrDataIN, out array_1);
-                pDataOUT = (object)array_1;
-                return result_1;
+                object[] arrDataOUT;
+                int resultado = channel.Generic(arrDataIN, out arrDataOUT);
+                pDataOUT = arrDataOUT;
+                return resultado;
             }
             catch (FaultException err)
             {
@@ -452,9 +451,9 @@ namespace ProgramAccess
                 // The cast sits inside the try, so a non-array argument comes back as a
                 // COMException whose text starts with InvalidCastException.
                 object[] arrArrPrograma = (object[])pArrPrograma;
-                object[] array_1;
-                channel.BuscarPathProgramaArreglo(arrArrPrograma, pStParams, pStTipUsua, pStCodUsua, out array_1);
-                pDataOUT = (object)array_1;
+                object[] arrDataOUT;
+                channel.BuscarPathProgramaArreglo(arrArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrDataOUT);
+                pDataOUT = arrDataOUT;
             }
             catch (FaultException err)
             {
@@ -483,8 +482,7 @@ namespace ProgramAccess
             try
             {
                 object[] arrDataIN = (object[])pDataIN;
-                int result_1 = channel.GenerarRMT(arrDataIN);
-                return result_1;
+                return channel.GenerarRMT(arrDataIN);
             }
             catch (FaultException err)
             {
@@ -548,10 +546,10 @@ namespace ProgramAccess
             try
             {
                 object[] arrDataIN = (object[])pDataIN;
-                object[] array_1;
-                int result_1 = channel.EjecutarSQL(arrDataIN, out array_1, out pStError);
-                pDataOUT = (object)array_1;
-                return result_1;
+                object[] arrDataOUT;
+                int resultado = channel.EjecutarSQL(arrDataIN, out arrDataOUT, out pStError);
+                pDataOUT = arrDataOUT;
+                return resultado;
             }
             catch (FaultException err)
             {
@@ -562,10 +560,10 @@ namespace ProgramAccess
             {
                 InicializaServer();
                 object[] arrDataIN = (object[])pDataIN;
-                object[] array_1;
-                int result_1 = channel.EjecutarSQL(arrDataIN, out array_1, out pStError);
-                pDataOUT = (object)array_1;
-                return result_1;
+                object[] arrDataOUT;
+                int resultado = channel.EjecutarSQL(arrDataIN, out arrDataOUT, out pStError);
+                pDataOUT = arrDataOUT;
+                return resultado;
             }
             catch (TimeoutException err)
             {
